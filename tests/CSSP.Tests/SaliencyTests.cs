@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using CSSP;
+using Xunit;
+
+namespace CSSP.Tests
+{
+    public class SaliencyTests
+    {
+        const int Wid = 48, Hei = 36, Superpixels = 40;
+
+        // A noisy red rectangle on a noisy, checkered grey background.
+        static bool Inside(int x, int y) => x >= 24 && x < 38 && y >= 10 && y < 24;
+
+        static int[,,] Image()
+        {
+            Random random = new Random(7);
+            int[,,] RGB = new int[3, Wid, Hei];
+            for (int x = 0; x < Wid; ++x)
+                for (int y = 0; y < Hei; ++y)
+                {
+                    int grey = 100 + ((x / 4 + y / 4) % 2) * 30;
+                    int[] pixel = Inside(x, y) ? new[] { 200, 40, 40 } : new[] { grey, grey + 20, grey };
+                    for (int c = 0; c < 3; ++c)
+                        RGB[c, x, y] = Math.Clamp(pixel[c] + random.Next(-20, 21), 0, 255);
+                }
+            return RGB;
+        }
+
+        static (double inside, double outside) Means(ImageMap map)
+        {
+            double[] inside = new double[2], count = new double[2];
+            for (int x = 0; x < Wid; ++x)
+                for (int y = 0; y < Hei; ++y)
+                {
+                    int k = Inside(x, y) ? 0 : 1;
+                    inside[k] += map[x, y];
+                    count[k]++;
+                }
+            return (inside[0] / count[0], inside[1] / count[1]);
+        }
+
+        [Fact]
+        public void Compute_ObjectScoresAboveBackground_ValuesInUnitInterval()
+        {
+            CSSP_model.compute(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
+            var (inside, outside) = Means(saliency);
+            Assert.True(inside > outside + 0.3, $"object {inside}, background {outside}");
+            for (int x = 0; x < Wid; ++x)
+                for (int y = 0; y < Hei; ++y)
+                    // The logistic of the largest scores rounds to exactly 1 in double precision.
+                    Assert.InRange(saliency[x, y], double.Epsilon, 1);
+        }
+
+        [Fact]
+        public void ComputeRemovingUSS_FindsObject()
+        {
+            CSSP_model.compute_removing_USS(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
+            var (inside, outside) = Means(saliency);
+            Assert.True(inside > outside + 0.3, $"object {inside}, background {outside}");
+        }
+
+        [Fact]
+        public void ComputeRemovingCSS_FindsObject()
+        {
+            CSSP_model.compute_removing_CSS(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
+            var (inside, outside) = Means(saliency);
+            Assert.True(inside > outside + 0.1, $"object {inside}, background {outside}");
+        }
+
+        [Fact]
+        public void ColorSaliency_ScoresWholeSuperpixels_ObjectAboveBackground()
+        {
+            int[,,] RGB = Image();
+            SLIC_color.Segmentation(RGB, Wid, Hei, Superpixels, out int[] klabels, out int numlabels);
+            Assert.InRange(numlabels, Superpixels * 3 / 4, Superpixels * 5 / 4);
+            Assert.All(klabels, label => Assert.InRange(label, 0, numlabels - 1));
+            // Superpixels follow the object's outline: few hold pixels of both sides.
+            int mixed = Enumerable.Range(0, numlabels).Count(label =>
+            {
+                var sides = Enumerable.Range(0, Wid * Hei).Where(i => klabels[i] == label).Select(i => Inside(i % Wid, i / Wid));
+                return sides.Distinct().Count() > 1;
+            });
+            Assert.True(mixed <= numlabels / 10, $"{mixed} of {numlabels} superpixels straddle the outline");
+
+            CSSP_model.color_saliency(RGB, Wid, Hei, Superpixels, out ImageMap controlled, out ImageMap uncontrolled);
+            foreach (ImageMap map in new[] { controlled, uncontrolled })
+            {
+                double[] score = new double[numlabels];
+                for (int i = 0; i < Wid * Hei; ++i)
+                    score[klabels[i]] = map[i % Wid, i / Wid];
+                for (int i = 0; i < Wid * Hei; ++i)
+                    Assert.Equal(score[klabels[i]], map[i % Wid, i / Wid]);
+                var (inside, outside) = Means(map);
+                Assert.True(inside > outside, $"object {inside}, background {outside}");
+            }
+        }
+    }
+}

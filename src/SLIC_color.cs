@@ -55,7 +55,7 @@ namespace CSSP
                     int k = j * xstrips + i;
                     kx[k] = (i + 0.5) * wid / xstrips;
                     ky[k] = (j + 0.5) * hei / ystrips;
-                    int ind = Math.Min((int)ky[k], hei - 1) * wid + Math.Min((int)kx[k], wid - 1);
+                    int ind = (int)ky[k] * wid + (int)kx[k];
                     kl[k] = lvec[ind];
                     ka[k] = avec[ind];
                     kb[k] = bvec[ind];

@@ -27,25 +27,26 @@ namespace CSSP.Tests
             return RGB;
         }
 
-        static (double inside, double outside) Means(ImageMap map)
+        // The object's mean score exceeds the background's by more than margin.
+        static void AssertObjectAbove(ImageMap map, double margin)
         {
-            double[] inside = new double[2], count = new double[2];
+            double[] sum = new double[2], count = new double[2];
             for (int x = 0; x < Wid; ++x)
                 for (int y = 0; y < Hei; ++y)
                 {
                     int k = Inside(x, y) ? 0 : 1;
-                    inside[k] += map[x, y];
+                    sum[k] += map[x, y];
                     count[k]++;
                 }
-            return (inside[0] / count[0], inside[1] / count[1]);
+            double inside = sum[0] / count[0], outside = sum[1] / count[1];
+            Assert.True(inside > outside + margin, $"object {inside}, background {outside}");
         }
 
         [Fact]
         public void Compute_ObjectScoresAboveBackground_ValuesInUnitInterval()
         {
             CSSP_model.compute(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
-            var (inside, outside) = Means(saliency);
-            Assert.True(inside > outside + 0.3, $"object {inside}, background {outside}");
+            AssertObjectAbove(saliency, 0.3);
             for (int x = 0; x < Wid; ++x)
                 for (int y = 0; y < Hei; ++y)
                     // The logistic of the largest scores rounds to exactly 1 in double precision.
@@ -56,16 +57,14 @@ namespace CSSP.Tests
         public void ComputeRemovingUSS_FindsObject()
         {
             CSSP_model.compute_removing_USS(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
-            var (inside, outside) = Means(saliency);
-            Assert.True(inside > outside + 0.3, $"object {inside}, background {outside}");
+            AssertObjectAbove(saliency, 0.3);
         }
 
         [Fact]
         public void ComputeRemovingCSS_FindsObject()
         {
             CSSP_model.compute_removing_CSS(Image(), Wid, Hei, Superpixels, out ImageMap saliency);
-            var (inside, outside) = Means(saliency);
-            Assert.True(inside > outside + 0.1, $"object {inside}, background {outside}");
+            AssertObjectAbove(saliency, 0.1);
         }
 
         [Fact]
@@ -91,8 +90,7 @@ namespace CSSP.Tests
                     score[klabels[i]] = map[i % Wid, i / Wid];
                 for (int i = 0; i < Wid * Hei; ++i)
                     Assert.Equal(score[klabels[i]], map[i % Wid, i / Wid]);
-                var (inside, outside) = Means(map);
-                Assert.True(inside > outside, $"object {inside}, background {outside}");
+                AssertObjectAbove(map, 0);
             }
         }
     }

@@ -92,6 +92,26 @@ namespace CSSP.Tests
                     Assert.Equal(score[klabels[i]], map[i % Wid, i / Wid]);
                 AssertObjectAbove(map, 0);
             }
+
+            // The uncontrolled score of the superpixel at the object's centre: the twelve with the
+            // smallest position-weighted CDH distance (itself first) add weight * max(log distance, 0),
+            // the others their weight alone. The centre lies less than 1 from every centroid, so the
+            // weight is 1 - d².
+            CSSP_model.CDH(RGB, Wid, Hei, numlabels, klabels, out double[][] feature);
+            double[] xpos = new double[numlabels], ypos = new double[numlabels], count = new double[numlabels];
+            for (int i = 0; i < Wid * Hei; ++i)
+            {
+                xpos[klabels[i]] += (i % Wid) * 1.0 / Wid;
+                ypos[klabels[i]] += (i / Wid) * 1.0 / Hei;
+                count[klabels[i]]++;
+            }
+            int s = klabels[17 * Wid + 30];
+            double Weight(int j) => 1 - Math.Pow(xpos[s] / count[s] - xpos[j] / Math.Max(count[j], 1), 2)
+                - Math.Pow(ypos[s] / count[s] - ypos[j] / Math.Max(count[j], 1), 2);
+            double Distance(int j) => CSSP_model.Distance_CDH(feature[s], feature[j]);
+            double expected = Enumerable.Range(0, numlabels).OrderBy(j => Weight(j) * Distance(j))
+                .Select((j, rank) => rank < 12 ? Weight(j) * Math.Max(Math.Log(Distance(j)), 0) : Weight(j)).Sum();
+            Assert.Equal(expected, uncontrolled[30, 17], 1e-9);
         }
     }
 }

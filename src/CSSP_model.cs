@@ -197,7 +197,7 @@ namespace CSSP
         }
         /// <summary>
         /// Sums per-bin |A-B| divided by both values plus both histogram means. Arrays must have
-        /// equal length; if every term is zero a bin gives 0/0.
+        /// equal length; bins that are equal add nothing, so two all-zero histograms are 0 apart.
         /// </summary>
         public static double Distance_CDH(double[] A, double[] B)
         {
@@ -213,7 +213,7 @@ namespace CSSP
             sum2 /= A.Length;
             for (int i = 0; i < A.Length; ++i)
             {
-                double L2 = Math.Abs(A[i] - B[i]) / (A[i] + sum1 + (B[i] + sum2));
+                double L2 = (A[i] == B[i]) ? 0 : Math.Abs(A[i] - B[i]) / (A[i] + sum1 + (B[i] + sum2));
                 dis += L2;
             }
             return dis;

@@ -38,6 +38,8 @@ namespace CSSP.Tests
             double distance = CSSP_model.Distance_CDH(feature[0], feature[1]);
             Assert.True(distance > 0);
             Assert.Equal(distance, CSSP_model.Distance_CDH(feature[1], feature[0]), 12);
+            // Flat superpixels have all-zero histograms; two of them are 0 apart, not 0/0.
+            Assert.Equal(0, CSSP_model.Distance_CDH(new double[108], new double[108]));
         }
 
         [Fact]

@@ -51,6 +51,10 @@ namespace CSSP.Tests
                 for (int y = 0; y < Hei; ++y)
                     // The logistic of the largest scores rounds to exactly 1 in double precision.
                     Assert.InRange(saliency[x, y], double.Epsilon, 1);
+
+            // A blank image is all flat superpixels; their scores stay numbers.
+            CSSP_model.compute(new int[3, Wid, Hei], Wid, Hei, Superpixels, out ImageMap blank);
+            Assert.InRange(blank[Wid / 2, Hei / 2], 0, 1);
         }
 
         [Fact]

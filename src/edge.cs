@@ -60,7 +60,7 @@ namespace CSSP
                     }
                     else
                     {
-                        orient = 180 + (maxangle + Math.PI / 2) * 180 / Math.PI;
+                        orient = 90 + (maxangle + Math.PI / 2) * 180 / Math.PI;
                         ori[x, y] = Convert.ToInt32(orient * num / 360);
                     }
                     // Clamps the top end so indices stay within num bins.

@@ -125,6 +125,16 @@ namespace CSSP.Tests
             edge.maxgrad_and_mingrad_ori(Lab, "XYZ", out int[,] unknown, 18, wid, hei);
             edge.maxgrad_and_mingrad_ori(new double[3, wid, hei], "LAB", out int[,] flat, 18, wid, hei);
             Assert.Equal(flat, unknown);
+
+            // Perpendicular steps lie 90 of the 360 degrees apart, num/4 bins, whichever of the
+            // two gradients is the stronger one.
+            double[,,] across = new double[3, wid, hei];
+            for (int x = 0; x < wid; ++x)
+                for (int y = 0; y < hei; ++y)
+                    across[0, x, y] = y < hei / 2 ? 20 : 80;
+            edge.maxgrad_and_mingrad_ori(Lab, "LAB", out int[,] stepInX, 36, wid, hei);
+            edge.maxgrad_and_mingrad_ori(across, "LAB", out int[,] stepInY, 36, wid, hei);
+            Assert.Equal(9, Math.Abs(stepInX[wid / 2, 1] - stepInY[1, hei / 2]));
         }
     }
 }

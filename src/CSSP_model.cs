@@ -14,11 +14,9 @@ namespace CSSP
         {
             ImageMap controlled_saliency = new ImageMap(wid, hei);
             ImageMap uncontrolled_saliency = new ImageMap(wid, hei);
-            // The outputs are passed in swapped order, and the normalized maps are swapped again
-            // below; the names therefore do not match the parameter names of color_saliency.
-            color_saliency(RGB, wid, hei, m_superpixelsCount, out uncontrolled_saliency, out controlled_saliency);
-            ImageMap controlled_saliency_normalize = uncontrolled_saliency.Normalize();
-            ImageMap uncontrolled_saliency_normalize = controlled_saliency.Normalize();
+            color_saliency(RGB, wid, hei, m_superpixelsCount, out controlled_saliency, out uncontrolled_saliency);
+            ImageMap controlled_saliency_normalize = controlled_saliency.Normalize();
+            ImageMap uncontrolled_saliency_normalize = uncontrolled_saliency.Normalize();
             saliency = new ImageMap(wid, hei);
             for (int x = 0; x < wid; ++x)
             {
@@ -240,14 +238,15 @@ namespace CSSP
             }
         }
         /// <summary>
-        /// Swapped argument order again; the normalised map is the first output of color_saliency.
+        /// Uses only the second map returned by color_saliency, raised to the 14th power before the
+        /// sigmoid.
         /// </summary>
         public static void compute_removing_CSS(int[,,] RGB, int wid, int hei, int m_superpixelsCount, out ImageMap saliency)
         {
             ImageMap controlled_saliency = new ImageMap(wid, hei);
             ImageMap uncontrolled_saliency = new ImageMap(wid, hei);
-            color_saliency(RGB, wid, hei, m_superpixelsCount, out uncontrolled_saliency, out controlled_saliency);
-            ImageMap uncontrolled_saliency_normalize = controlled_saliency.Normalize();
+            color_saliency(RGB, wid, hei, m_superpixelsCount, out controlled_saliency, out uncontrolled_saliency);
+            ImageMap uncontrolled_saliency_normalize = uncontrolled_saliency.Normalize();
             saliency = new ImageMap(wid, hei);
             for (int x = 0; x < wid; ++x)
             {

@@ -87,7 +87,7 @@ namespace CSSP
             for (int i = 0; i < numlabels; ++i)
             {
                 double[] dist_CDH = new double[numlabels];
-                string[] sorted_ind = new string[numlabels];
+                int[] sorted_ind = new int[numlabels];
                 for (int j = 0; j < numlabels; ++j)
                 {
                     double tmpPos = Math.Pow(xpos[i] - xpos[j], 2) + Math.Pow(ypos[i] - ypos[j], 2);
@@ -95,9 +95,8 @@ namespace CSSP
                     // cases, so this mostly gives 1-d², weighting nearby superpixels more.
                     double tmpDist = (tmpPos >= 1) ? tmpPos : 1 - tmpPos;
                     dist_CDH[j] = tmpDist * Distance_CDH(feature[i], feature[j]);
-                    // Indices are stored as strings so Array.Sort reorders them together with the
-                    // distance keys.
-                    sorted_ind[j] = j.ToString();
+                    // Array.Sort reorders the indices together with the distance keys.
+                    sorted_ind[j] = j;
                 }
                 myReverserClass rev = new myReverserClass();
                 Array.Sort(dist_CDH, sorted_ind, rev);
@@ -105,7 +104,7 @@ namespace CSSP
                 {
                     // Reads from the end of the sorted order; which twelve neighbours get the CDH
                     // term depends on the sort direction of myReverserClass.
-                    int temp_ind = Convert.ToInt32(sorted_ind[numlabels - 1 - j]);
+                    int temp_ind = sorted_ind[numlabels - 1 - j];
                     double tmpPos = Math.Pow(xpos[i] - xpos[temp_ind], 2) + Math.Pow(ypos[i] - ypos[temp_ind], 2);
                     double dist_position = (tmpPos >= 1) ? tmpPos : 1 - tmpPos;
                     double tmpColor = (Math.Pow(color[i][0] - color[temp_ind][0], 2) + Math.Pow(color[i][1] - color[temp_ind][1], 2) + Math.Pow(color[i][2] - color[temp_ind][2], 2));

@@ -151,32 +151,32 @@ namespace CSSP
                     int max = Math.Max(Convert.ToInt32(RGB[0, x, y]), Math.Max(Convert.ToInt32(RGB[1, x, y]), Convert.ToInt32(RGB[2, x, y])));
                     int min = Math.Min(Convert.ToInt32(RGB[0, x, y]), Math.Min(Convert.ToInt32(RGB[1, x, y]), Convert.ToInt32(RGB[2, x, y])));
                     int d = max - min;
-                    HSV[2, x, y] = max * 1.0 / (maxValue * 1.0);
+                    HSV[2, x, y] = max / maxValue;
                     // Black (max=0) gets saturation 0 to avoid dividing by zero.
-                    if (max > 0) HSV[1, x, y] = d * 1.0 / (max * 1.0);
+                    if (max > 0) HSV[1, x, y] = d * 1.0 / max;
                     else HSV[1, x, y] = 0.0;
                     // Grey pixels (d=0) keep hue 0, since the array starts zeroed.
                     if (d > 0)
                     {
-                        double t12 = (max - RGB[0, x, y]) * 1.0 / (d * 1.0);
-                        double t23 = (max - RGB[1, x, y]) * 1.0 / (d * 1.0);
-                        double t31 = (max - RGB[2, x, y]) * 1.0 / (d * 1.0);
+                        double rc = (max - RGB[0, x, y]) / d;
+                        double gc = (max - RGB[1, x, y]) / d;
+                        double bc = (max - RGB[2, x, y]) / d;
                         double t = 0.0;
                         if (RGB[0, x, y] == max)
                         {
-                            t = t31 - t23;
+                            t = bc - gc;
                         }
                         else if (RGB[1, x, y] == max)
                         {
-                            t = t12 - t31 + 2;
+                            t = rc - bc + 2;
                         }
                         else
                         {
-                            t = t23 - t12 + 4;
+                            t = gc - rc + 4;
                         }
                         // Wraps negative sector values into 0..6, so hue stays non-negative.
                         if (t < 0) t += 6;
-                        HSV[0, x, y] = t / 6 * 1.0;
+                        HSV[0, x, y] = t / 6;
                     }
                     HSV[0, x, y] *= 360.0;
                 }

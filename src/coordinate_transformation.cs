@@ -34,8 +34,6 @@ namespace CSSP
                 for (int j = 0; j < hei; j++)
                 {
                     Lab[0, i, j] = arr[0, i, j];
-                    Lab[1, i, j] = arr[1, i, j];
-                    Lab[2, i, j] = arr[2, i, j];
                     Lab[1, i, j] = arr[1, i, j] + 127;
                     if (Lab[1, i, j] >= 254) Lab[1, i, j] = 253;
                     if (Lab[1, i, j] < 0) Lab[1, i, j] = 0;

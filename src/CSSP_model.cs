@@ -210,8 +210,7 @@ namespace CSSP
             sum2 /= A.Length;
             for (int i = 0; i < A.Length; ++i)
             {
-                double L2 = (A[i] == B[i]) ? 0 : Math.Abs(A[i] - B[i]) / (A[i] + sum1 + (B[i] + sum2));
-                dis += L2;
+                dis += (A[i] == B[i]) ? 0 : Math.Abs(A[i] - B[i]) / (A[i] + sum1 + (B[i] + sum2));
             }
             return dis;
         }
